@@ -187,8 +187,9 @@ namespace GTA
 			foreach (Entity e in Entities.Where(e => !e.FreezePosition)) e.Position += e.Velocity * (milliseconds / 1000f * Game.TimeScale);
 		}
 
+		// Below the ground, or within half a metre of another entity.
 		public static bool Touching(Entity entity) {
-			return Entities.Any(e => e != entity && e.Position.DistanceTo(entity.Position) < 0.5f);
+			return entity.Position.Z < GetGroundHeight(entity.Position) || Entities.Any(e => e != entity && e.Position.DistanceTo(entity.Position) < 0.5f);
 		}
 
 		public static float GetGroundHeight(Vector3 position) {
