@@ -180,6 +180,7 @@ namespace GTA
 	{
 		public static List<Entity> Entities = new List<Entity>();
 		public static Camera RenderingCamera; // null: the gameplay camera
+		const float Reach = 0.5f; // how near two points must be to touch
 
 		// One frame: game time passes, and each entity that isn't frozen moves by its velocity, slowed by the time scale.
 		public static void Step(int milliseconds) {
@@ -189,23 +190,24 @@ namespace GTA
 
 		// Below the ground, or within half a metre of another entity.
 		public static bool Touching(Entity entity) {
-			return entity.Position.Z < GetGroundHeight(entity.Position) || Entities.Any(e => e != entity && e.Position.DistanceTo(entity.Position) < 0.5f);
+			return entity.Position.Z < GetGroundHeight(entity.Position) || Entities.Any(e => e != entity && e.Position.DistanceTo(entity.Position) < Reach);
 		}
 
 		public static float GetGroundHeight(Vector3 position) {
 			return 0f;
 		}
 
+		static T Add<T>(T entity) where T : Entity {
+			Entities.Add(entity);
+			return entity;
+		}
+
 		public static Ped CreateRandomPed(Vector3 position) {
-			Ped ped = new Ped { Position = position };
-			Entities.Add(ped);
-			return ped;
+			return Add(new Ped { Position = position });
 		}
 
 		public static Prop CreateProp(string model, Vector3 position, bool dynamic, bool placeOnGround) {
-			Prop prop = new Prop { Position = position };
-			Entities.Add(prop);
-			return prop;
+			return Add(new Prop { Position = position });
 		}
 
 		public static Camera CreateCamera(Vector3 position, Vector3 rotation, float fov) {
@@ -225,7 +227,7 @@ namespace GTA
 				Vector3 v = e.Position - source;
 				float t = System.Math.Max(0f, System.Math.Min(1f, (v.X * d.X + v.Y * d.Y + v.Z * d.Z) / (d.X * d.X + d.Y * d.Y + d.Z * d.Z)));
 				Vector3 point = source + d * t;
-				if (point.DistanceTo(e.Position) < 0.5f && t < nearest) {
+				if (point.DistanceTo(e.Position) < Reach && t < nearest) {
 					nearest = t;
 					result.HitCoords = point;
 					result.HitEntity = e;
@@ -236,7 +238,7 @@ namespace GTA
 
 		// The bullet kills a ped at the end point that isn't invincible.
 		public static void ShootBullet(Vector3 source, Vector3 target, Ped owner, WeaponHash weapon, int damage) {
-			Ped[] hit = GetAllPeds().Where(p => p.Position.DistanceTo(target) < 0.5f && !p.IsInvincible && p.IsAlive).ToArray();
+			Ped[] hit = GetAllPeds().Where(p => p.Position.DistanceTo(target) < Reach && !p.IsInvincible && p.IsAlive).ToArray();
 			foreach (Ped p in hit) p.IsAlive = false;
 			Console.WriteLine("Shot: " + weapon + " from " + source + " to " + target + (hit.Length > 0 ? ", ped killed" : ", nothing killed"));
 		}
