@@ -60,7 +60,7 @@ public static class Program
 		string state = Game.GameTime + " ms, time scale " + Game.TimeScale + ", camera " + (camera == null ? "gameplay" : "script's at " + camera.Position)
 			+ ", control " + (Game.Player.CanControlCharacter ? "yes" : "no");
 		foreach (Ped ped in World.GetAllPeds()) {
-			if (ped != Game.Player.Character) state += ", ped at " + ped.Position + (ped.IsAlive ? " alive" : " dead") + (ped.IsInvincible ? " invincible" : "");
+			if (ped != Game.Player.Character) state += ", ped at " + ped.Position + (ped.IsAlive ? " alive" : " dead") + (ped.IsInvincible ? " invincible" : "") + (ped.FreezePosition ? " frozen" : "");
 		}
 		return state;
 	}

@@ -80,12 +80,15 @@ public class BulletCamTests
 
 	[Fact]
 	public void TargetAimedAtIsAcquiredAndInvincible() {
-		Do("key G", "weapon HeavySniper", "aim 0 20 0", "wait 16");
-		Ped target = World.GetAllPeds()[1];
+		Do("key G", "player 3 0 0 0", "key G", "player 0 0 0 0", "weapon HeavySniper", "aim 0 20 0", "wait 16");
+		Ped target = World.GetAllPeds()[1], next = World.GetAllPeds()[2];
 		Assert.Contains("Subtitle: Target Acquired", output.ToString());
 		Assert.True(target.IsInvincible);
-		Do("aim off");
+		Do("aim 3 20 0", "wait 16");
 		Assert.False(target.IsInvincible);
+		Assert.True(next.IsInvincible);
+		Do("aim off");
+		Assert.False(next.IsInvincible);
 	}
 
 	[Fact]
@@ -111,5 +114,6 @@ public class BulletCamTests
 		Assert.Null(World.RenderingCamera);
 		Assert.True(Game.Player.CanControlCharacter);
 		Assert.True(target.IsAlive);
+		Assert.False(target.FreezePosition);
 	}
 }

@@ -127,6 +127,7 @@ public class BulletCam : GTA.Script
 							if (targetMessage) UI.ShowSubtitle("Target Acquired", 10);
 						}
 						if (curRayCastPed != Game.Player.Character && curRayCastPed != invinciblePed) {
+							if (invinciblePed != null) makeTargetInvincible(invinciblePed, false);
 							invinciblePed = (Ped) curRayCastPed;
 						}
 						if (Game.Player.Character.IsShooting && invinciblePed == curRayCastPed) {
@@ -189,6 +190,7 @@ public class BulletCam : GTA.Script
 		bulletFlying = false;
 		bulletCam = null;
 		target.BlockPermanentEvents = false;
+		target.FreezePosition = false;
 		Function.Call(Hash.SET_PED_COMBAT_ATTRIBUTES, target, 0, true);
 		if (exitCam) {
 			target.AlwaysKeepTask = false;
