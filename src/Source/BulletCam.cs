@@ -284,15 +284,13 @@ public class BulletCam : GTA.Script
 	}
 
 	Vector3 RotationToDirection(Vector3 Rotation) {
-		var z = Rotation.Z;
-		var num = z * 0.0174532924F;
-		var x = Rotation.X;
-		var num2 = x * 0.0174532924F;
-		var num3 = Math.Abs((float)Math.Cos((double)num2));
+		var radiansZ = Rotation.Z * 0.0174532924F;
+		var radiansX = Rotation.X * 0.0174532924F;
+		var cosX = Math.Abs((float)Math.Cos(radiansX));
 		return new Vector3() {
-			X = (float)((double)((float)(-(float)Math.Sin((double)num))) * (double)num3),
-			Y = (float)((double)((float)Math.Cos((double)num)) * (double)num3),
-			Z = (float)Math.Sin((double)num2)
+			X = -(float)Math.Sin(radiansZ) * cosX,
+			Y = (float)Math.Cos(radiansZ) * cosX,
+			Z = (float)Math.Sin(radiansX)
 		};
 	}
 
